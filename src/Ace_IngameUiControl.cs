@@ -180,6 +180,7 @@ public class Ace_IngameUiControl : MonoBehaviour {
     public void gameend()
     {
 		ShowInterstitial();
+		isGemeOver = true;
 		gameendmenuparent.SetActive(true);
         pausemenuparent.SetActive(false);
         SoundController.Static.muteSounds();

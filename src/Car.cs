@@ -55,6 +55,7 @@ public class Car : MonoBehaviour
 		m_rigidBody = GetComponent<Rigidbody>();
 		m_rigidBody.centerOfMass = centerOfMass.localPosition;
 		Static = this;
+		checkPointCount = 0;
 
 		originalRotation = transform.rotation;
 		carCam = Camera.main;
