@@ -9,7 +9,6 @@ using UnityEngine.UI;
 public static class Race
 {
 	public static readonly string[] Levels = { "MainMenu", "Level1", "Level2", "UpGradeLevel" };
-	static readonly string[] Buttons = { "Pause", "Resume", "PlayAgain", "Home", "NextLevel", "Replay", "comingsoon" };
 
 	static GameObject Make(string name, Transform parent = null, float x = 0, float z = 0, bool active = true)
 	{
@@ -119,14 +118,14 @@ public static class Race
 				Input.down.Add(Enum.Parse<KeyCode>(name));
 				Engine.Frame();
 				return null;
-			case "click" when race && Buttons.Contains(name):
+			case "click" when race:
 				Ace_IngameUiControl.Static.OnbuttonClick(name);
 				return null;
 			case "hit":
 			case "leave":
 			case "pass":
 				string message = command == "hit" ? "OnCollisionEnter" : command == "leave" ? "OnCollisionExit" : "OnTriggerEnter";
-				return race && Engine.Contact(GameController.Static.playerobject, message, name) ? null : "the scene holds no enabled collider named " + name;
+				return race && Engine.Contact(GameController.Static.playerobject, message, name) ? null : "no enabled collider named " + name;
 		}
 		return "unknown command: " + line;
 	}

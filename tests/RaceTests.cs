@@ -241,6 +241,10 @@ public class RaceTests
 		Assert.Equal(0, Time.timeScale);
 		Run("click Resume");
 		Assert.Equal(1, Time.timeScale);
+		ui.nitrousEnergy = 0;
+		Run("click Pause", "press Escape", "frames 1");
+		Assert.Equal(1, AudioListener.volume);
+		Assert.True(ui.nitrousEnergy > 0);
 	}
 
 	[Fact]
