@@ -71,7 +71,7 @@ public class Ace_IngameUiControl : MonoBehaviour {
     void LateUpdate()
     {
         Time_IngameCount();
-        NuberofChancesDisplay();
+        NumberofChancesDisplay();
 
         // After game over Escape leaves to the main menu; otherwise it toggles pause by timeScale.
         if ((Input.GetKeyDown(KeyCode.Escape)) && isGemeOver)
@@ -175,7 +175,7 @@ public class Ace_IngameUiControl : MonoBehaviour {
     {
         Score.text = "" + ingamescore;
     }
-    void NuberofChancesDisplay()
+    void NumberofChancesDisplay()
     {
         chances.text = "" + chancesCount;
     }
