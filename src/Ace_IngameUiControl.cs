@@ -225,12 +225,11 @@ public class Ace_IngameUiControl : MonoBehaviour {
         // Example: 83.25 s shows "1M:  23S:  250Ms". Minutes is the TimeSpan component, so whole
         // hours are not shown.
         TimeSpan t = TimeSpan.FromSeconds(Time.timeSinceLevelLoad - startGameTime);
-        string str = string.Format("{0}:  {1}:  {2}",
+        Score.text = string.Format("{0}:  {1}:  {2}",
                         t.Minutes + "M",
                         t.Seconds + "S",
                         t.Milliseconds + "Ms"
                         );
-        Score.text = "" + str;
     }
 
     public void GameFinishMenuActive()
