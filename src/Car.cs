@@ -76,8 +76,8 @@ public class Car : MonoBehaviour
 		// FallDowntoGround.
 		if (incoming.collider.name.Contains("Bounds") && doOnce)
 		{
-			transform.position = incoming.collider.transform.GetChild(0).transform.position; 
-			transform.rotation = incoming.collider.transform.GetChild(0).transform.localRotation;
+			transform.position = incoming.collider.transform.GetChild(0).position; 
+			transform.rotation = incoming.collider.transform.GetChild(0).localRotation;
 			m_rigidBody.velocity = Vector3.zero;
 			m_rigidBody.angularVelocity = Vector3.zero;
 			doOnce = false;
@@ -244,7 +244,7 @@ public class Car : MonoBehaviour
 			transform.Rotate(0, steer, 0);
 		}
 		
-		//If No chatces left
+		//If No chances left
 		if (Ace_IngameUiControl.Static.chancesCount < 0 && !checkedChances) 
 		{
 			Ace_IngameUiControl.Static.gameend();
