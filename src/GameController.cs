@@ -25,7 +25,7 @@ public class GameController : MonoBehaviour
 		
 		startPlayerCarPositionZ = playerobject.transform.position.z; //set the starting position of the player car
 		
-		SpeedoMeter _speedoMeter = FindObjectOfType<SpeedoMeter>().GetComponent<SpeedoMeter>();
+		SpeedoMeter _speedoMeter = FindObjectOfType<SpeedoMeter>();
 		_speedoMeter.carRigidBody = playerobject.GetComponent<Rigidbody>();
 		_speedoMeter.carTransfom = playerobject.GetComponent<Transform>();
 		
